@@ -268,7 +268,7 @@ public sealed class GardenService
         if (entity is StudySession && existingForType is not null) throw new InvalidOperationException("Çalışma kayıtları değiştirilemez. Hatalı kaydı silip doğru kayıt ekleyebilirsiniz.");
         if (entity is Course course && await db.Set<Semester>().FindAsync(course.SemesterId) is null) throw new ArgumentException("Önce bir dönem oluşturun.");
         await CheckLinks(db, entity);
-        if (entity is CourseSchedule sch) { var same = await db.Set<CourseSchedule>().Where(x=>x.Id != sch.Id && x.Day==sch.Day).ToListAsync(); var course=await db.Set<Course>().FindAsync(sch.CourseId); var ids=await db.Set<Course>().Where(x=>x.SemesterId==course!.SemesterId).Select(x=>x.Id).ToListAsync();
+        if (entity is CourseSchedule sch) { var same = await db.Set<CourseSchedule>().Where(x=>x.Id != sch.Id && x.Day==sch.Day).ToListAsync(); var scheduleCourse=await db.Set<Course>().FindAsync(sch.CourseId); var ids=await db.Set<Course>().Where(x=>x.SemesterId==scheduleCourse!.SemesterId).Select(x=>x.Id).ToListAsync();
             // The ranges are half-open. 10:00–11:00 and 11:00–12:00 do not clash. Only courses in
             // the same semester count.
             if (same.Any(x=>x.CourseId is { } otherCourse&&ids.Contains(otherCourse)&&x.Start<sch.End&&x.End>sch.Start)) throw new ArgumentException("Bu saat aralığında başka bir ders var.");}
@@ -299,7 +299,7 @@ public sealed class GardenService
             // PlantMinutes boundaries the new total crosses. For example, with 25 minutes (1500
             // s), 1400 s stored plus a 200 s session gives 1600 s, which is one plant.
             int old=await db.Set<StudySession>().Where(x=>x.CourseId==st.CourseId).SumAsync(x=>x.Seconds), plants=(old+st.Seconds)/(odul.PlantMinutes*60)-old/(odul.PlantMinutes*60);
-            for(int i=0;i<plants;i++)db.Add(new GardenItem{CourseId=st.CourseId,Kind=plantCourse?.Plant ?? "Lale",GrowthSeconds=st.Seconds});
+            for(int i=0;i<plants;i++)db.Add(new GardenItem{CourseId=st.CourseId,Kind=plantCourse?.Plant ?? "Lale",Source="Çalışma",GrowthSeconds=st.Seconds});
         }
         entity.UpdatedAt=DateTime.Now; if(existingForType is null) db.Add(entity); else db.Entry(existingForType).CurrentValues.SetValues(entity);
     }); } catch { await RefreshAsync(); throw; } }
