@@ -164,7 +164,7 @@ public sealed partial class MainWindow : Window
             var duration = vm.Data.All<StudySession>().Where(x => x.TaskId == task.Id).Sum(x => x.Seconds);
             // A completed task reopens to "Başlanmadı", not to "Devam ediyor", whatever state it
             // had before completion.
-            AddRecord(task, task.Title, Localizer.Format("Ui_44D09749D39A", vm.Data.CourseName(task.CourseId), task.Priority, late ? "Gecikti" : task.Status, task.DueDate?.ToString("dd.MM.yyyy HH:mm") ?? "Belirlenmedi", Rules.TaskProgress(subs, task.Status), Rules.Duration(duration)), Button(task.Status == "Tamamlandı" ? "Yeniden aç" : "Tamamla", async () => { task.Status = task.Status == "Tamamlandı" ? "Başlanmadı" : "Tamamlandı"; await vm.Store.SaveAsync(task); Render(); }), Button("Ui_C75FB9B4E50B", () => SubTasks(task)));
+            AddRecord(task, task.Title, Localizer.Format("Ui_44D09749D39A", vm.Data.CourseName(task.CourseId), task.Priority, late ? "Gecikti" : task.Status, task.DueDate?.ToString("dd.MM.yyyy HH:mm") ?? "Belirlenmedi", Rules.TaskProgress(subs, task.Status), Rules.Duration(duration)), Button(task.Status == "Tamamlandı" ? "Yeniden aç" : "Tamamla", async () => { task.Status = task.Status == "Tamamlandı" ? "Başlanmadı" : "Tamamlandı"; await vm.Store.SaveAsync(task); Render(); }), Button("Ui_C75FB9B4E50B", () => QuickAddSubTasksAsync(task)));
         }
     }
     /// <summary>
@@ -180,6 +180,6 @@ public sealed partial class MainWindow : Window
         // Exams without a date sort after every dated exam.
         var exams = Filter<Exam>().OrderBy(x => x.Date ?? DateTime.MaxValue).ToArray();
         if (exams.Length == 0) Empty("Ui_6FAD7A4E5A6C");
-        foreach (var ex in exams) AddRecord(ex, ex.Title, Localizer.Format("Ui_C9CD9F9CF4F7", vm.Data.CourseName(ex.CourseId), ex.Type, CountdownText(ex), ex.Date?.ToString("dd.MM.yyyy HH:mm") ?? "Tarih bilinmiyor", ex.TargetGrade), Button("Ui_37914A110C44", () => ExamCenter(ex), true));
+        foreach (var ex in exams) AddRecord(ex, ex.Title, Localizer.Format("Ui_C9CD9F9CF4F7", vm.Data.CourseName(ex.CourseId), ex.Type, CountdownText(ex), ex.Date?.ToString("dd.MM.yyyy HH:mm") ?? "Tarih bilinmiyor", ex.TargetGrade), Button("Ui_37914A110C44", () => LinkExamDialog(ex), true));
     }
 }

@@ -28,11 +28,11 @@ public sealed partial class MainWindow : Window
         var chosen = vm.Data.All<ExamTopic>().Where(x => x.ExamId == exam.Id).Select(x => x.TopicId).ToHashSet();
         var linked = vm.Data.All<CourseTopic>().Where(x => chosen.Contains(x.Id)).ToArray();
         var learned = linked.Count(x => x.Status == "Öğrenildi");
-        panel.Children.Add(Text(L.F("Ui_42A9570D84F0", linked.Length, learned, linked.Length - learned), 14, false));
-        var seconds = vm.Data.All<StudySession>().Where(x => x.ExamId == exam.Id).Sum(x => x.Seconds); panel.Children.Add(Meter("Çalışma hedefi", Rules.Percentage(seconds, exam.TargetMinutes * 60), L.F("Ui_20D95D4BC609", Rules.Duration(seconds), exam.TargetMinutes / 60.0)));
-        panel.Children.Add(Text(L.F("Ui_61FAB69CC4EC", exam.StudyDays, Rules.SuggestedTopics(linked.Length - learned, exam.StudyDays)), 14, false));
+        panel.Children.Add(Text(Localizer.Format("Ui_42A9570D84F0", linked.Length, learned, linked.Length - learned), 14, false));
+        var seconds = vm.Data.All<StudySession>().Where(x => x.ExamId == exam.Id).Sum(x => x.Seconds); panel.Children.Add(Meter("Çalışma hedefi", Rules.Percentage(seconds, exam.TargetMinutes * 60), Localizer.Format("Ui_20D95D4BC609", Rules.Duration(seconds), exam.TargetMinutes / 60.0)));
+        panel.Children.Add(Text(Localizer.Format("Ui_61FAB69CC4EC", exam.StudyDays, Rules.SuggestedTopics(linked.Length - learned, exam.StudyDays)), 14, false));
         panel.Children.Add(Text("Ui_86EE638B1D2B", 17, true));
-        var boxes = new List<(Guid Id, CheckBox Box)>(); foreach (var topic in vm.Data.All<CourseTopic>().Where(x => x.CourseId == exam.CourseId)) { var box = new CheckBox { Content = L.F("Ui_CD55A9D95751", topic.Title, topic.Status), IsChecked = chosen.Contains(topic.Id) }; boxes.Add((topic.Id, box)); panel.Children.Add(box); }
+        var boxes = new List<(Guid Id, CheckBox Box)>(); foreach (var topic in vm.Data.All<CourseTopic>().Where(x => x.CourseId == exam.CourseId)) { var box = new CheckBox { Content = Localizer.Format("Ui_CD55A9D95751", topic.Title, topic.Status), IsChecked = chosen.Contains(topic.Id) }; boxes.Add((topic.Id, box)); panel.Children.Add(box); }
         if (boxes.Count == 0) panel.Children.Add(Text("Ui_EC2B52820601", 14, false));
         if (await Dialog(exam.Title, new ScrollViewer { Content = panel, MaxHeight = 540 }, "Ui_80A2C1575DC6", "Ui_7B31A9FC4816").ShowAsync() == ContentDialogResult.Primary) { await vm.Store.LinkExamTopicsAsync(exam.Id, boxes.Where(x => x.Box.IsChecked == true).Select(x => x.Id)); Toast("Ui_ED396A013807"); }
         }
@@ -74,10 +74,10 @@ public sealed partial class MainWindow : Window
         form.task = LinkPicker("Ui_87CBE59E5F41", "task", courseFilter, null);
         form.exam = LinkPicker("Ui_2648FDA09D5A", "exam", courseFilter, null);
         form.course.SelectionChanged += form.CourseChanged;
-        form.type = new ComboBox { Header = L.T(""), ItemsSource = vm.Data.All<StudyType>().Select(x => x.Title).ToArray(), SelectedIndex = 0, HorizontalAlignment = HorizontalAlignment.Stretch };
-        form.date = new CalendarDatePicker { Header = L.T("Ui_6FF8021EBC21"), Date = DateTime.Today };
-        form.minutes = new NumberBox { Header = L.T("Ui_CC484055191D"), Value = 45 };
-        form.notes = new TextBox { Header = L.T("Ui_A3CB7FBA638E"), AcceptsReturn = true, MinHeight = 80 };
+        form.type = new ComboBox { Header = Localizer.Translate(""), ItemsSource = vm.Data.All<StudyType>().Select(x => x.Title).ToArray(), SelectedIndex = 0, HorizontalAlignment = HorizontalAlignment.Stretch };
+        form.date = new CalendarDatePicker { Header = Localizer.Translate("Ui_6FF8021EBC21"), Date = DateTime.Today };
+        form.minutes = new NumberBox { Header = Localizer.Translate("Ui_CC484055191D"), Value = 45 };
+        form.notes = new TextBox { Header = Localizer.Translate("Ui_A3CB7FBA638E"), AcceptsReturn = true, MinHeight = 80 };
         form.error = Text("", 14, false);
         foreach (UIElement element in new UIElement[] { form.course, form.topic, form.type, form.task, form.exam, form.date, form.minutes, form.notes, form.error }) panel.Children.Add(element);
         form.dialog = Dialog("Ui_0846248A3B87", new ScrollViewer { Content = panel, MaxHeight = 520 }, "Ui_C1FE2ECDFF02", "Ui_39A8D28C1C6B");
@@ -89,11 +89,11 @@ public sealed partial class MainWindow : Window
     }
     async Task NewSemester()
     {
-        var name = await AskText("Ui_08745C73E354", "Dönem adı", ""); if (string.IsNullOrWhiteSpace(name) || dialogOpen) return;
+        var name = await Input("Ui_08745C73E354", "Dönem adı", ""); if (string.IsNullOrWhiteSpace(name) || dialogOpen) return;
         dialogOpen = true;
         try
         {
-        var clone = new CheckBox { Content = L.T("Onceki donemin derslerini kopyala"), IsChecked = false };
+        var clone = new CheckBox { Content = Localizer.Translate("Onceki donemin derslerini kopyala"), IsChecked = false };
         if (await Dialog("Ui_9D15B1B67943", clone, "Ui_6D05195379CB", "Ui_39A8D28C1C6B").ShowAsync() == ContentDialogResult.Primary) { await vm.Store.NewSemesterAsync(name, clone.IsChecked == true); selectedSemester = null; Navigate("Courses"); }
         }
         finally { dialogOpen = false; }

@@ -1,4 +1,4 @@
-using KPlanner.Core; using Microsoft.UI.Xaml; using Microsoft.UI.Xaml.Controls; using System.Text.RegularExpressions;
+using KPlanner.Core; using System.ComponentModel.DataAnnotations; using Microsoft.UI.Xaml; using Microsoft.UI.Xaml.Controls; using System.Text.RegularExpressions;
 using System; using System.Collections.Generic; using System.IO; using System.Linq; using System.Threading.Tasks;
 namespace KPlanner.App
 {
@@ -6,9 +6,9 @@ namespace KPlanner.App
     {
         void ResourcesPage(bool embedded = false,string kind=null){if(!embedded)Heading("Ui_D972535B7DFD","Ui_A90CEF23CC5B");var row=Row();row.Children.Add(Button("Ui_FD8F2EF878E4",()=>Edit(new AcademicResource{CourseId=courseFilter,Type=kind??"Kitap"}),true));row.Children.Add(Button("Bilgisayardan PDF / EPUB yükle",ImportResourceFile,true));row.Children.Add(Button("Ui_54D4948CE1DF",ExportResources));row.Children.Add(Button("Ui_DCCBDA6F477C",ExportBibliography));page.Children.Add(row);if(!embedded)FilterBar(Render);
             var xs=Filter<AcademicResource>().Where(x=>kind==null||x.Type==kind).ToArray();if(xs.Length==0)Empty("Ui_27BF96818067");
-            foreach(var r in xs){var actions=new List<UIElement>{Button("Ui_3D60E6106486",()=>Reading(r)),Button("Ui_0ACBA1E01A9C",()=>Edit(new Note{CourseId=r.CourseId,ResourceId=r.Id,TopicId=r.TopicId}),false),Button("Ui_CFA6C62BAE46",()=>Attach(r),false)};if(r.FilePath.Length>0){actions.Add(Button("Ui_9580C0E81F1F",()=>OpenAttachment(r)));}if(r.Url.Length>0)actions.Add(Button("Ui_6F65F3FC58B7",()=>Windows.System.Launcher.LaunchUriAsync(new Uri(r.Url)).AsTask()));
+            foreach(var r in xs){var actions=new List<UIElement>{Button("Ui_3D60E6106486",()=>Reading(r)),Button("Ui_0ACBA1E01A9C",()=>Edit(new Note{CourseId=r.CourseId,ResourceId=r.Id,TopicId=r.TopicId}),false),Button("Ui_CFA6C62BAE46",()=>Attach(r),false)};if(r.FilePath.Length>0){actions.Add(Button("Ui_9580C0E81F1F",()=>Open(r)));}if(r.Url.Length>0)actions.Add(Button("Ui_6F65F3FC58B7",()=>Windows.System.Launcher.LaunchUriAsync(new Uri(r.Url)).AsTask()));
                 AddRecord(r,r.Title,Localizer.Format("Ui_0660CD509F19",r.Type,r.Author,r.Year,r.Status,vm.Data.CourseName(r.CourseId),r.ReadPages,r.TotalPages,Rules.Percentage(r.ReadPages,r.TotalPages)),actions.ToArray());}}
-        async Task Reading(AcademicResource resource){var text=await AskText("Ui_3D60E6106486" ,"Şimdiye kadar okunan toplam sayfa" ,resource.ReadPages.ToString());if(text==null)return;
+        async Task Reading(AcademicResource resource){var text=await Input("Ui_3D60E6106486" ,"Şimdiye kadar okunan toplam sayfa" ,resource.ReadPages.ToString());if(text==null)return;
             if(!int.TryParse(text,out var pages))throw new ArgumentException("Geçerli bir sayfa sayısı yazın.");var copy=System.Text.Json.JsonSerializer.Deserialize<AcademicResource>(System.Text.Json.JsonSerializer.Serialize(resource));copy.ReadPages=pages;copy.Status= pages==copy.TotalPages&&pages>0?"Okundu":pages>0?"Okunuyor":"Okunacak";await vm.Store.SaveAsync(copy);Render();}
         void NotesPage(bool embedded=false){if(!embedded)Heading("Ui_959F1D1DF29F","Ui_927ABAAC6915");page.Children.Add(Button("Ui_0ACBA1E01A9C",()=>Edit(New(typeof(Note))),true));if(!embedded)FilterBar(Render);
             var notes=Filter<Note>().OrderByDescending(x=>x.Favorite).ThenByDescending(x=>x.UpdatedAt).ToArray();if(notes.Length==0)Empty("Ui_7BE986E0E4FD");
@@ -30,8 +30,8 @@ namespace KPlanner.App
                 averageLoaded=true;try{if(File.Exists(AveragePath))foreach(var pair in System.Text.Json.JsonSerializer.Deserialize<Dictionary<string,List<AverageRow>>>(File.ReadAllText(AveragePath))??[])averageDrafts[pair.Key]=pair.Value;}catch(Exception ex){vm.Store.Log(ex);}
             }
             Heading("Ortalama Hesaplama",IsHighSchool?"Lise · 100 üzerinden ders saati ağırlıklı ortalama":"Lisans · 4 üzerinden ağırlıklı not ortalaması");
-            List<AverageRow> Map(){var list=vm.Data.Current<CourseSchedule>().Select(x=>vm.Data.Current<Course>().FirstOrDefault(c=>c.Id==x.CourseId)).Where(x=>x!=null).Distinct()
-                .Select(x=>new AverageRow{Title=x!.Name,Weight=IsHighSchool?(double)x.WeeklyHours:x.Credits}).ToList();if(list.Count==0)list.Add(new AverageRow{Weight=IsHighSchool?4:1});return list;}
+            List<AverageRow> Map(){var list=vm.Data.All<CourseSchedule>().Select(x=>vm.Data.Courses.FirstOrDefault(c=>c.Id==x.CourseId)).Where(x=>x!=null).Distinct()
+                .Select(x=>new AverageRow{Title=x!.Title,Weight=IsHighSchool?(double)x.TheoryHours:averageWeight=="AKTS"?x.Ects:x.Credits}).ToList();if(list.Count==0)list.Add(new AverageRow{Weight=IsHighSchool?4:1});return list;}
             string key=vm.Data.Profile.EducationMode+":"+vm.Data.CurrentSemester?.Id+":"+averageWeight;if(!averageDrafts.TryGetValue(key,out var rows))averageDrafts[key]=rows=Map();
             if(!IsHighSchool){var basis=new ComboBox{Header="Ağırlıklandırma",ItemsSource=new[]{"Kredi","AKTS"},SelectedItem=averageWeight};
                 basis.SelectionChanged+=(_,_)=>{averageWeight=basis.SelectedItem.ToString()!;SaveAverages();Render();};page.Children.Add(basis);}

@@ -1,5 +1,7 @@
 using KPlanner.Core;
 using KPlanner.Infrastructure;
+using Microsoft.UI.Xaml;
+using Microsoft.UI.Xaml.Controls;
 using Microsoft.UI.Xaml.Media;
 using Microsoft.UI;
 
@@ -99,7 +101,7 @@ async Task<Windows.Storage.StorageFile?> OpenPicker(params string[] extensions)
             var g = new Grid { ColumnSpacing = 12 }; g.ColumnDefinitions.Add(new() { Width = new(55) }); g.ColumnDefinitions.Add(new()); g.ColumnDefinitions.Add(new() { Width = GridLength.Auto });
             g.Children.Add(ShopIcon(p.Kind, 48));
             var text = Text(Localizer.Format("Ui_FE0730C26A42", p.Kind, p.Category, p.Price, p.Level, p.Rarity), 13); Grid.SetColumn(text, 1); g.Children.Add(text);
-            var buy = Button("Ui_28BA80FBAB86", async () => { feedback.Text = await vm.Store.BuyAsync(p.Id); balance.Text = Localizer.Format("Ui_2D8098BA50A7", vm.Data.Coins, Rules.Level(vm.Data.Xp, vm.Store.Rewards)); vm.RefreshSidebar(); Render(); }, false); Grid.SetColumn(buy, 2); g.Children.Add(buy);
+            var buy = Button("Ui_28BA80FBAB86", async () => { await vm.Store.PurchaseAsync(p.Kind); feedback.Text = p.Kind + " satın alındı."; balance.Text = Localizer.Format("Ui_2D8098BA50A7", vm.Data.Coins, Rules.Level(vm.Data.Xp, vm.Store.Rewards)); vm.Changed(); Render(); }, false); Grid.SetColumn(buy, 2); g.Children.Add(buy);
             panel.Children.Add(Card(g));
         }
         var dialog = new ContentDialog { Title = Localizer.Translate("Ui_F98CCD076971"), Content = new ScrollViewer { Content = panel, MaxHeight = 560, MaxWidth = 760, HorizontalScrollBarVisibility = ScrollBarVisibility.Disabled }, CloseButtonText = Localizer.Translate("") };

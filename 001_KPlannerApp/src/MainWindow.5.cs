@@ -23,63 +23,10 @@ namespace KPlanner.App;
 
 public sealed partial class MainWindow : Window
 {
-    private async Task QuickAdd()
-    {
-        var type=new ComboBox{ItemsSource=Localizer.Array("Ui_140D68465030","Ui_EDB88EE6199A","Ui_6B0CCA9D2EA7","Ui_FFA41FD48FE7","Ui_6079DAB4E344","Ui_46D112628956"),SelectedIndex=0};
-        var title=new TextBox();
-        var course=new ComboBox{ItemsSource=vm.Data.All<Course>(),DisplayMemberPath=Localizer.Translate("Ui_17D9258FA873"),SelectedIndex=0};
-        var value=Localizer.Num(1); var amount=Localizer.Num(100); var date=new CalendarDatePicker{Date=DateTimeOffset.Now};
-        var category=new AutoSuggestBox();
-        void Adaptive()
-        {
-            bool habit=type.SelectedItem?.ToString()==Localizer.Translate("Ui_6B0CCA9D2EA7");
-            title.PlaceholderText=habit?Localizer.Translate("Ui_E5E9E80AA23E"):Localizer.Translate("Ui_E8EE44B3D4B1");
-            category.PlaceholderText=(type.SelectedItem?.ToString()==Localizer.Translate("Ui_46D112628956"))?Localizer.Translate("Ui_7A6CC8FDDFB5"):Localizer.Translate("Ui_734BB321C9E8");
-            category.ItemsSource=vm.Data.BudgetLibrary(type.SelectedItem?.ToString()==Localizer.Translate("Ui_6079DAB4E344")?Localizer.Translate("Ui_2A1CC1E52B3A"):Localizer.Translate("Ui_735A590D7CE9"));
-        }
-        type.SelectionChanged+=(_,_)=>Adaptive();Adaptive();
-        var materialFiles=source is null?Array.Empty<string>():await NativePicker.PickMany(source,FileImport.Extensions,Localizer.Get("Course.QuickPdfDialogTitle"));var content=new StackPanel{Spacing=12};
-        foreach(var part in new UIElement[]{type,title,course,value,date,category,amount,MultipleAttachmentCard(materialFiles)}) content.Children.Add(part);
-        await ShowDialog(Localizer.Get("Course.QuickAddTitle"),Localizer.Get("Course.QuickAddText"),content,Localizer.Get("Dialog.Save"),new System.Func<object,Task>(async _ =>
-        {
-            vm.Store.StartHistory();
-            var selected=type.SelectedItem?.ToString();if(selected==Localizer.Translate("Ui_FFA41FD48FE7"))
-            {
-                var task=new AdaptiveTask{CourseId=((Course)course.SelectedItem).Id,Title=title.Text,DurationMinutes=(int)value.Value,Points=(int)amount.Value,DueDate=date.Date?.Date??DateTime.Today};
-                await vm.Store.SaveAsync(task);Navigate("Tasks");
-            }
-            else if(selected==Localizer.Translate("Ui_6079DAB4E344"))
-            {
-                var entry=new BudgetTransaction{Title=title.Text,Type=Localizer.Translate("Ui_6079DAB4E344"),Category=category.Text,Amount=(decimal)amount.Value,Date=date.Date?.Date??DateTime.Today};
-                await vm.Store.SaveAsync(entry);Navigate("Budget");
-            }
-            else if(selected==Localizer.Translate("Ui_46D112628956"))
-            {
-                var entry=new BudgetTransaction{Title=title.Text,Type=Localizer.Translate("Ui_46D112628956"),Category=category.Text,Amount=(decimal)amount.Value,Date=date.Date?.Date??DateTime.Today};
-                await vm.Store.SaveAsync(entry);Navigate("Budget");
-            }
-            else
-            {
-                var activeCourse=(Course)course.SelectedItem;
-                var saved=await EducationMaterials.CreateFromFilesAsync(vm.Store,vm.Data.CourseFolder(activeCourse.Id),activeCourse.Id,materialFiles,selected==Localizer.Translate("Ui_6B0CCA9D2EA7")?Localizer.Translate("Ui_FF55C2CDFFB9"):Localizer.Translate("Ui_EDB88EE6199A"),category.Text,vm.Data.Profile?.PdfImportMode??PdfImportMode.Software);
-                await vm.RefreshMaterialLibraryAsync();
-                await EducationMaterials.EnsurePdfTextAsync(vm.Data,saved,vm.Data.CourseFolder(activeCourse.Id));
-                if(selected==Localizer.Translate("Ui_6B0CCA9D2EA7"))
-                {
-                    var habit=new Habit{CourseId=((Course)course.SelectedItem).Id,Title=title.Text,TargetPerWeek=(int)value.Value};await vm.Store.SaveAsync(habit);Navigate("Habits");
-                }
-                else
-                {
-                    var goal=new Goal{CourseId=((Course)course.SelectedItem).Id,Title=title.Text,Target=(double)value.Value,Metric=Localizer.Translate("Ui_87F6A2DAE56A"),StartDate=DateTime.Today,EndDate=date.Date?.Date??DateTime.Today.AddDays(7)};await vm.Store.SaveAsync(goal);Navigate("Goals");
-                }
-            }
-        }));
-    }
-
     private async Task Search()
     {
-        var box = new TextBox { PlaceholderText = Localizer.Translate("Ui_678841330A8C"), Text = vm.Search };
-        await ShowDialog(Localizer.Translate("Ui_B9500C94EE1E"), Localizer.Translate("Ui_0A4E3ABDE0E4"), box, Localizer.Translate("Ui_52A85E140FE3"), _ => { vm.Search = box.Text; Render(); return Task.CompletedTask; });
+        var box = new TextBox { Header = Localizer.Translate("Ui_0A4E3ABDE0E4"), PlaceholderText = Localizer.Translate("Ui_678841330A8C"), Text = query };
+        if (await Dialog("Ui_B9500C94EE1E", box, "Ui_52A85E140FE3", "Ui_39A8D28C1C6B").ShowAsync() == ContentDialogResult.Primary) { query = box.Text; Render(); }
     }
 
     private void Onboarding()
@@ -163,8 +110,7 @@ public sealed partial class MainWindow : Window
                 {
                     var entry= active ? (vm.Data.Profile?.Name ?? profile.Name) : profile.Name;
                     if(!await Confirm(Localizer.Translate("Ui_7289AD810BF6"),Localizer.Format("Ui_529C2F8B6D3D",entry)))return;
-                    var dir=App.DataDir(profile.Id); if(Directory.Exists(dir))Directory.Delete(dir,true);
-                    App.Profiles.Remove(profile.Id);
+                    App.Profiles.Delete(profile.Id); Render();
                 }));
             }
             else c.Children.Add(Text("Aktif profili silmek için önce başka profile geçin. Son profil silinemez.",12));
@@ -172,7 +118,7 @@ public sealed partial class MainWindow : Window
         }
         if(App.Profiles.Profiles.Count<3)page.Children.Add(Button("Yeni profil oluştur",async()=>
         {
-            var name=await AskText("Yeni profil","Profil adı","");if(string.IsNullOrWhiteSpace(name))return;
+            var name=await Input("Yeni profil","Profil adı","");if(string.IsNullOrWhiteSpace(name))return;
             var profile=App.Profiles.Add(name);await SwitchProfile(profile.Id);
         },true));
     }

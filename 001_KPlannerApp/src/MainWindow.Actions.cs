@@ -50,24 +50,6 @@ public sealed partial class MainWindow
         return frame;
     }
 
-    async Task ShowGardenLevels()
-    {
-        var owner = vm.Data.Profile?.GardenSize ?? 8;
-        var list = new StackPanel { Spacing = 10 };
-        foreach (var level in GardenLevels.All)
-            list.Children.Add(Card(new StackPanel
-            {
-                Spacing = 4,
-                Children =
-                {
-                    Text($"Seviye {level.Level} · {level.Name}", 16, true),
-                    Text($"{level.Size} × {level.Size} kare", 13),
-                    Text(level.Size == owner ? "Şu an bu boyuttasın." : level.Size < owner ? "Rahatsa eski bahçene dönebilirsin." : level.Cost + " coin", 13)
-                }
-            }));
-        await ShowModal("Bahçe seviyeleri", list, "Tamam");
-    }
-
     static string? BuildingAsset(string kind) => kind switch { "Ahşap bahçe evi" => "garden-cottage.png", "Kırmızı ahır" => "garden-barn.png", "Taş kır evi" => "garden-stone-house.png", _ => null };
 
     static Canvas GardenArt(string kind, int stage, double size)
@@ -143,11 +125,11 @@ public sealed partial class MainWindow
         edit.Toggled += (_, _) => { gardenEditing = edit.IsOn; Render(); };
         AutomationProperties.SetName(edit, "Bahçeyi düzenle");
         var actions = Row();
-        actions.Children.Add(Button("Ui_9749F1F456AF", Shop, true));
+        actions.Children.Add(Button("Ui_9749F1F456AF", ShopAsync, true));
         if (expand != null) actions.Children.Add(expand);
-        actions.Children.Add(Button("4 bahçe seviyesi", ShowGardenLevels));
+        actions.Children.Add(Button("4 bahçe seviyesi", ShowGardenGrowthAsync));
         actions.Children.Add(edit);
-        actions.Children.Add(Button("Nasıl oynanır?", GardenHelp));
+        actions.Children.Add(Button("Nasıl oynanır?", GardenGuide));
         page.Children.Add(actions);
 
         var picker = new ComboBox { Header = Localizer.Translate("Ui_A2CED66236EB"), HorizontalAlignment = HorizontalAlignment.Stretch };
@@ -225,16 +207,5 @@ public sealed partial class MainWindow
         Canvas.SetTop(sprite, -(index / 4) * size);
         canvas.Children.Add(sprite);
         return canvas;
-    }
-
-    async Task GardenHelp()
-    {
-        var content = new StackPanel { Spacing = 7 };
-        var total = GardenLevels.ForSize(vm.Data.Profile?.GardenSize ?? 8).Size;
-        content.Children.Add(Text($"Bahçe {total}×{total} boyutunda gerçek bir çimenlik. Sadece düzenle açıkken yerleştirirsin; tamam dediğinde aynı görünüm salt bırak."));
-        content.Children.Add(Text("Elmas envanteri hangi niyetten aldığını bilir: ağaç fidanı ağaç, çiçek soğanı çiçek, süs ürünü süs ve bina ise bina bölümüne gider."));
-        content.Children.Add(Text($"Bahçeyi {GardenLevels.ForSize(8).Size}×{GardenLevels.ForSize(8).Size}'den {GardenLevels.ForSize(24).Size}×{GardenLevels.ForSize(24).Size}'e kadar seviye seviye açabilirsin."));
-        content.Children.Add(Text("Ağaçların zamanla yaprak, meyve ve çiçek açma hazırlığı görülür; biten her onay sonrası gelir."));
-        await ShowModal("Ui_B8DD00EA97BF", content);
     }
 }

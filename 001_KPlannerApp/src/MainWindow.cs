@@ -25,16 +25,16 @@ public sealed partial class MainWindow : Window
     private readonly HashSet<string> sentReminders = []; private bool dialogOpen; private ContentDialog? activeDialog;
     private bool gardenEditing; private readonly MainViewModel vm; private readonly Grid root; private readonly GardenNavigation nav = new(); private readonly StackPanel page; private readonly InfoBar message;
     private string current; private Guid? courseFilter; private string detailTab; private string query = ""; private readonly TextBlock profileText; private bool initialized, closing, switchingProfile; private string? animatedPage;
-    private Canvas? gardenLeaves; private Guid? selectedGardenItem; private bool IsHighSchool => vm.Data.Profile.Track == "High School";
+    private Canvas? gardenLeaves; private Guid? selectedGardenItem;
     private DateTime budgetMonth = new(DateTime.Today.Year, DateTime.Today.Month, 1);
-    private string statsPeriod = "Hafta";
+    private string statsPeriod = "Bu hafta";
     private Border? startupCover;
     private void Dashboard()
     {
         var s = vm.Data; var today = DateTime.Today;
         var greeting = DateTime.Now.Hour < 12 ? "Günaydın" : DateTime.Now.Hour < 18 ? "İyi günler" : "İyi akşamlar";
         var entries = s.All<CourseSchedule>().Where(x => x.Day == today.DayOfWeek).OrderBy(x => x.Start).ToArray();
-        var tasks = s.All<StudentTask>().Where(x => x.Due.Date == today && x.Status != "Tamamlandı").ToArray();
+        var tasks = s.All<StudentTask>().Where(x => x.DueDate?.Date == today && x.Status != "Tamamlandı").ToArray();
         var exams = s.All<Exam>().Where(x => x.Date >= DateTime.Now).OrderBy(x => x.Date).ToArray();
         Heading(Localizer.Format("Ui_43A12A2B4838", greeting, s.Profile.Name), Localizer.Format("Ui_A65CEF8B1CF8", today, entries.Length, tasks.Length), Button("Ui_CFBE2D29159B", () => OpenTimers(), true), Button("Ui_7C7C5B2EC391", () => { Navigate("Lessons"); return System.Threading.Tasks.Task.CompletedTask; }, false));
         var focusToday = s.All<StudySession>().Where(x => x.StartedAt.Date == today).Sum(x => x.Seconds);
@@ -84,7 +84,7 @@ public sealed partial class MainWindow : Window
     {
         Heading("Ui_E15AB1B0024C", "Ui_56B6B55F1A6A", Button("Ui_B87D70A80B10", () => Edit(New(typeof(Course))), true), Button("Ui_97427EB5A392", () => { Navigate("Calendar"); calendarMode = "Program"; Render(); return Task.CompletedTask; }, false));
         var semesters = new ComboBox { Header = Localizer.Translate(""), MinWidth = 260 }; foreach (var s in vm.Data.All<Semester>()) semesters.Items.Add(new Choice(s.Id, s.Title + (s.Archived ? " · Arşiv" : ""))); semesters.SelectedItem = semesters.Items.Cast<Choice>().FirstOrDefault(x => Equals(x.Value, selectedSemester ?? vm.Data.CurrentSemester?.Id));
-        semesters.SelectionChanged += (_, _) => { selectedSemester = (semesters.SelectedItem as Choice)?.Value as Guid?; Render(); }; page.Children.Add(semesters);
+        semesters.SelectionChanged += (_, _) => { selectedSemester = (semesters.SelectedItem as Choice)?.Value as Guid?; Render(); }; var semesterRow = Row(8); semesterRow.Children.Add(semesters); semesterRow.Children.Add(Button("Yeni dönem", NewSemester)); page.Children.Add(semesterRow);
         var items = vm.Data.All<Course>().Where(x => x.SemesterId == (selectedSemester ?? vm.Data.CurrentSemester?.Id)).ToArray();
         page.Children.Add(Text(IsHighSchool ? $"{items.Length} ders · Haftalık {items.Sum(x => x.TheoryHours)} ders saati" : Localizer.Format("Ui_59B6F9050B48", items.Length, items.Sum(x => x.TheoryHours), items.Sum(x => x.PracticeHours), items.Sum(x => x.Ects)), 14, false)); if (items.Length == 0) Empty("Ui_DAD2006C5370", () => Edit(New(typeof(Course))));
         foreach (var c in items)

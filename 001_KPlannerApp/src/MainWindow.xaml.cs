@@ -66,7 +66,7 @@ public sealed partial class MainWindow : Window
             var prop = original.GetType().GetProperty(field.Property)!; var value = prop.GetValue(item); var label = Localizer.Translate(field.Label);
             if (IsHighSchool && item is Course && field.Property == "Instructor") label = "Öğretmen";
             if (field.Kind == "bool") { var box = new CheckBox { Content = label, IsChecked = (bool?)value }; panel.Children.Add(box); getters.Add(() => prop.SetValue(item, box.IsChecked == true)); }
-            else if (field.Kind == "number") { var box = new NumberBox { Header = label, Value = value == null ? double.NaN : Convert.ToDouble(value), SpinButtonPlacementMode = NumberBoxSpinButtonPlacementMode.Compact, HorizontalAlignment = HorizontalAlignment.Stretch }; panel.Children.Add(box); getters.Add(() => prop.SetValue(item, double.IsNaN(box.Value) ? null : box.Value)); }
+            else if (field.Kind == "number") { var box = new NumberBox { Header = label, Value = value == null ? double.NaN : Convert.ToDouble(value), SpinButtonPlacementMode = NumberBoxSpinButtonPlacementMode.Compact, HorizontalAlignment = HorizontalAlignment.Stretch }; panel.Children.Add(box); getters.Add(() => prop.SetValue(item, double.IsNaN(box.Value) ? null : Convert.ChangeType(box.Value, Nullable.GetUnderlyingType(prop.PropertyType) ?? prop.PropertyType))); }
             else if (field.Kind is "date" or "datetime") { panel.Children.Add(Text(label)); var row = Row(8); var picker = new CalendarDatePicker { Date = value is DateTime v ? new DateTimeOffset(v) : null, PlaceholderText = Localizer.Translate("Ui_A49CB7F8EDAB"), MinWidth = 220 }; row.Children.Add(picker);
                 var time = new Microsoft.UI.Xaml.Controls.TimePicker { ClockIdentifier = "24HourClock", Time = value is DateTime d2 ? d2.TimeOfDay : TimeSpan.Zero }; if (field.Kind == "datetime") row.Children.Add(time);
                 // The clear button is offered only for nullable date properties, so a required
@@ -106,11 +106,11 @@ public sealed partial class MainWindow : Window
         }
         // This empty label shows the save error under the fields.
         var error = Text("", 14); error.Foreground = Brush("#C54B4B"); panel.Children.Add(error);
-        var dialog = Dialog(Localizer.Translate(schema.Title), new ScrollViewer { Content = panel, MaxHeight = 550, VerticalScrollBarVisibility = ScrollBarVisibility.Auto }, "Ui_C1FE2ECDFF02", "Ui_39A8D28C1C6B");
+        var dialog = Dialog(Localizer.Translate(schema.Label), new ScrollViewer { Content = panel, MaxHeight = 550, VerticalScrollBarVisibility = ScrollBarVisibility.Auto }, "Ui_C1FE2ECDFF02", "Ui_39A8D28C1C6B");
         // Cancel is set first so a failing setter, validation or save keeps the dialog open with
         // the exception message shown; only a completed save hides it and marks the form as saved.
         var saved = false; dialog.PrimaryButtonClick += async (_, a) => { try { a.Cancel = true; foreach (var set in getters) set();
-                KPlanner.Core.KPlannerStore.Normalize(item); KPlanner.Core.KPlannerStore.ValidateReferences(item); await vm.Store.SaveAsync(item); saved = true; dialog.Hide(); }
+                await vm.Store.SaveAsync(item); saved = true; dialog.Hide(); }
             catch (Exception ex) { error.Text = ex.Message; } };
         await dialog.ShowAsync();
         // The view model and list are refreshed only after a successful save; cancelling changes
