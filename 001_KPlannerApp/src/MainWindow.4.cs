@@ -190,7 +190,7 @@ public sealed partial class MainWindow : Window
         }
         else Toast(state.IsBreak ? "Mola bitirildi." : state.ElapsedSeconds >= 60 ? "Çalışmanız ve ödülleriniz kaydedildi." : "Bir dakikadan kısa çalışma kaydedilmedi.");
         // Only pages showing the timer are rebuilt; elsewhere just a change notice is raised.
-        if (current is "Pomodoro" or "Dashboard" or "Study") Render(); else vm.Changed();
+        if (current is "Pomodoro" or "FocusClock" or "Dashboard" or "Study") Render(); else vm.Changed();
     }
     private ComboBox LinkPicker(string header, string kind, Guid? course, Guid? selected = null)
     {
