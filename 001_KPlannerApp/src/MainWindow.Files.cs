@@ -7,13 +7,11 @@ namespace KPlanner.App;
 
 public sealed partial class MainWindow
 {
-    static readonly string[] ImportTypes = [".pdf", ".epub", ".txt", ".md", ".docx", ".png", ".jpg", ".jpeg"];
-
     static AcademicResource Copy(AcademicResource resource) => JsonSerializer.Deserialize<AcademicResource>(JsonSerializer.Serialize(resource))!;
 
     async Task ImportResourceFile()
     {
-        var file = await OpenPicker(ImportTypes); if (file is null) return;
+        var file = await OpenPicker(GardenService.ImportExtensions); if (file is null) return;
         var path = await vm.Store.ImportFileAsync(file.Path);
         var resource = (AcademicResource)New(typeof(AcademicResource));
         resource.FilePath = path; resource.Title = Path.GetFileNameWithoutExtension(file.Path);
@@ -22,7 +20,7 @@ public sealed partial class MainWindow
 
     async Task Attach(AcademicResource resource)
     {
-        var file = await OpenPicker(ImportTypes); if (file is null) return;
+        var file = await OpenPicker(GardenService.ImportExtensions); if (file is null) return;
         var copy = Copy(resource); copy.FilePath = await vm.Store.ImportFileAsync(file.Path);
         await vm.Store.SaveAsync(copy); Render();
     }

@@ -464,10 +464,11 @@ private static async Task CheckLinks(GardenDb db, Entity entity)
         finally { gate.Release(); }
     }
 
+    public static readonly string[] ImportExtensions = [".pdf", ".epub", ".txt", ".md", ".docx", ".png", ".jpg", ".jpeg"];
     public async Task<string> ImportFileAsync(string path)
     {
         // Only listed extensions are accepted, compared in lowercase.
-        if (!(Array.Exists(new[] { ".pdf", ".epub", ".txt", ".md", ".docx", ".png", ".jpg", ".jpeg" }, x => x == Path.GetExtension(path).ToLowerInvariant()))) throw new ArgumentException("PDF, EPUB, metin, Word veya resim dosyası seçin.");
+        if (!(Array.Exists(ImportExtensions, x => x == Path.GetExtension(path).ToLowerInvariant()))) throw new ArgumentException("PDF, EPUB, metin, Word veya resim dosyası seçin.");
         string directory = Path.Combine(Path.GetDirectoryName(DatabasePath)!, "Files"); Directory.CreateDirectory(directory);
         // A random name avoids collisions, and CreateNew fails instead of overwriting if one ever
         // happens.
