@@ -27,7 +27,7 @@ namespace KPlanner.App
         {
             if(!averageLoaded)
             {
-                averageLoaded=true;try{if(File.Exists(AveragePath))foreach(var pair in System.Text.Json.JsonSerializer.Deserialize<Dictionary<string,List<AverageRow>>>(File.ReadAllText(AveragePath))??[])averageDrafts[pair.Key]=pair.Value;}catch(Exception ex){vm.Store.Log(ex);}
+                averageLoaded=true;averageWeight=vm.Data.Profile.GpaWeight;try{if(File.Exists(AveragePath))foreach(var pair in System.Text.Json.JsonSerializer.Deserialize<Dictionary<string,List<AverageRow>>>(File.ReadAllText(AveragePath))??[])averageDrafts[pair.Key]=pair.Value;}catch(Exception ex){vm.Store.Log(ex);}
             }
             Heading("Ortalama Hesaplama",IsHighSchool?"Lise · 100 üzerinden ders saati ağırlıklı ortalama":"Lisans · 4 üzerinden ağırlıklı not ortalaması");
             List<AverageRow> Map(){var list=vm.Data.All<CourseSchedule>().Select(x=>vm.Data.Courses.FirstOrDefault(c=>c.Id==x.CourseId)).Where(x=>x!=null).Distinct()

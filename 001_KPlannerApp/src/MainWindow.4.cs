@@ -109,9 +109,8 @@ public sealed partial class MainWindow : Window
         var mode = new ComboBox { Header = "Eğitim modu", ItemsSource = new[] { "Lise", "Lisans" }, SelectedItem = selected, HorizontalAlignment = HorizontalAlignment.Stretch };
         void Apply()
         {
-            // ReferenceEquals works here because the selected item is one of the literal strings
-            // in ItemsSource, and identical literals are interned.
-            var high = ReferenceEquals(mode.SelectedItem, "Lise");
+            var high = Equals(mode.SelectedItem, "Lise");
+            year.Minimum = high ? 9 : 1; year.Maximum = high ? 12 : 10;
             if (high)
             {
                 // High school allows a 4.0 or 5.0 scale; a previously chosen 5.0 is kept, anything

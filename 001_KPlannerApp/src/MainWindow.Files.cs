@@ -28,7 +28,7 @@ public sealed partial class MainWindow
     Task ShowReader(string path, string extension, AcademicResource resource)
     {
         if (extension == ".epub")
-            new EpubReaderWindow(path, root.ActualTheme, resource.LastReadPosition, position => _ = Safe(async () =>
+            new EpubReaderWindow(path, root.ActualTheme, (vm.Data.All<AcademicResource>().FirstOrDefault(x => x.Id == resource.Id) ?? resource).LastReadPosition, position => _ = Safe(async () =>
             {
                 var copy = Copy(vm.Data.All<AcademicResource>().FirstOrDefault(x => x.Id == resource.Id) ?? resource);
                 copy.LastReadPosition = position; copy.LastReadAt = DateTime.Now;

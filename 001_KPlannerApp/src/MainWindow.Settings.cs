@@ -18,8 +18,7 @@ public sealed partial class MainWindow : Window
         ComboBox Pick(string header, string[] options, string value) => Add(new ComboBox { Header = header, ItemsSource = options, SelectedIndex = Math.Max(0, Array.IndexOf(options, value)), HorizontalAlignment = HorizontalAlignment.Stretch });
         CheckBox Check(string label, bool value) => Add(new CheckBox { Content = label, IsChecked = value });
         var name = Box("Ad", profile.Name); var university = Box("Üniversite", profile.University); var department = Box("Bölüm", profile.Department); var year = Number("Sınıf", profile.Year);
-        // EducationPicker compares its items by reference, so it gets the interned literal.
-        var mode = Add(EducationPicker(string.Intern(profile.EducationMode), university, department, year));
+        var mode = Add(EducationPicker(profile.EducationMode, university, department, year));
         var daily = Number("Günlük çalışma hedefi (dk)", profile.DailyMinutes); var focus = Number("Odak süresi (dk)", profile.FocusMinutes); var shortBreak = Number("Kısa mola (dk)", profile.ShortBreak);
         var longBreak = Number("Uzun mola (dk)", profile.LongBreak); var breakEvery = Number("Uzun mola kaç seansta bir", profile.BreakEvery);
         var theme = Pick("Tema", ["System", "Light", "Dark"], profile.Theme); var weight = Pick("Ortalama ağırlığı", ["Kredi", "AKTS"], profile.GpaWeight);

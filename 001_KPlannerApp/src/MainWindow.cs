@@ -20,7 +20,7 @@ namespace KPlanner.App;
 public sealed partial class MainWindow : Window
 {
     private Guid? selectedSemester; private bool kanban; private readonly Dictionary<string, List<AverageRow>> averageDrafts = []; private string averageWeight = ""; private bool averageLoaded; private DateTime calendarDate = DateTime.Today;
-    private string calendarMode = "Genel"; private Microsoft.UI.Dispatching.DispatcherQueueTimer ticker = null!; private FocusClock clock = null!;
+    private string calendarMode = "Aylık"; private Microsoft.UI.Dispatching.DispatcherQueueTimer ticker = null!; private FocusClock clock = null!;
     private TextBlock timerLabel = null!; private ProgressRing timerProgress = null!; private readonly Stopwatch elapsed = new(); private bool timerBusy; private int tickCount; private int reminderTick;
     private readonly HashSet<string> sentReminders = []; private bool dialogOpen; private ContentDialog? activeDialog;
     private bool gardenEditing; private readonly MainViewModel vm; private readonly Grid root; private readonly GardenNavigation nav = new(); private readonly StackPanel page; private readonly InfoBar message;
@@ -33,7 +33,7 @@ public sealed partial class MainWindow : Window
     {
         var s = vm.Data; var today = DateTime.Today;
         var greeting = DateTime.Now.Hour < 12 ? "Günaydın" : DateTime.Now.Hour < 18 ? "İyi günler" : "İyi akşamlar";
-        var entries = s.All<CourseSchedule>().Where(x => x.Day == today.DayOfWeek).OrderBy(x => x.Start).ToArray();
+        var entries = s.All<CourseSchedule>().Where(x => x.Day == today.DayOfWeek && s.Courses.Any(c => c.Id == x.CourseId)).OrderBy(x => x.Start).ToArray();
         var tasks = s.All<StudentTask>().Where(x => x.DueDate?.Date == today && x.Status != "Tamamlandı").ToArray();
         var exams = s.All<Exam>().Where(x => x.Date >= DateTime.Now).OrderBy(x => x.Date).ToArray();
         Heading(Localizer.Format("Ui_43A12A2B4838", greeting, s.Profile.Name), Localizer.Format("Ui_A65CEF8B1CF8", today, entries.Length, tasks.Length), Button("Ui_CFBE2D29159B", () => OpenTimers(), true), Button("Ui_7C7C5B2EC391", () => { Navigate("Lessons"); return System.Threading.Tasks.Task.CompletedTask; }, false));
