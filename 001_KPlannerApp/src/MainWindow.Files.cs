@@ -27,10 +27,11 @@ public sealed partial class MainWindow
 
     Task ShowReader(string path, string extension, AcademicResource resource)
     {
+        AcademicResource Stored() => vm.Data.All<AcademicResource>().FirstOrDefault(x => x.Id == resource.Id) ?? resource;
         if (extension == ".epub")
-            new EpubReaderWindow(path, root.ActualTheme, (vm.Data.All<AcademicResource>().FirstOrDefault(x => x.Id == resource.Id) ?? resource).LastReadPosition, position => _ = Safe(async () =>
+            new EpubReaderWindow(path, root.ActualTheme, Stored().LastReadPosition, position => _ = Safe(async () =>
             {
-                var copy = Copy(vm.Data.All<AcademicResource>().FirstOrDefault(x => x.Id == resource.Id) ?? resource);
+                var copy = Copy(Stored());
                 copy.LastReadPosition = position; copy.LastReadAt = DateTime.Now;
                 await vm.Store.SaveAsync(copy);
             })).Activate();
