@@ -40,7 +40,7 @@ public sealed class EpubReaderWindow:Window
   // Chapter order follows entry path names, not the book's reading order. At most 200 markup files
   // are taken before empty ones are dropped. Collapsing whitespace merges paragraphs into one run
   // of text.
-  var chapters=archive.Entries.Where(x=>x.FullName.EndsWith(".xhtml",StringComparison.OrdinalIgnoreCase)||x.FullName.EndsWith(".html",StringComparison.OrdinalIgnoreCase)).OrderBy(x=>x.FullName).Take(200).ToArray().Select(entry=>{using var s=new StreamReader(entry.Open());var txt=WebUtility.HtmlDecode(s.ReadToEnd());txt=Regex.Replace(txt,"<[^>]+>"," ");txt=Regex.Replace(txt,"[ \t\r\n]+"," ").Trim();return txt;}).Where(x=>x.Length>0).ToArray();
+  var chapters=archive.Entries.Where(x=>x.FullName.EndsWith(".xhtml",StringComparison.OrdinalIgnoreCase)||x.FullName.EndsWith(".html",StringComparison.OrdinalIgnoreCase)).OrderBy(x=>x.FullName).Take(200).ToArray().Select(entry=>{using var s=new StreamReader(entry.Open());var txt=Regex.Replace(s.ReadToEnd(),"<[^>]+>"," ");txt=WebUtility.HtmlDecode(txt);txt=Regex.Replace(txt,"[ \t\r\n]+"," ").Trim();return txt;}).Where(x=>x.Length>0).ToArray();
   // A single placeholder chapter keeps the array non-empty for the clamp and navigation.
   return Task.FromResult(chapters.Length==0?new[]{"Bu EPUB içinde okunabilir bölüm bulunamadı."}:chapters);}
 }

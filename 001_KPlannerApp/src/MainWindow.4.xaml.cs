@@ -75,7 +75,7 @@ public sealed partial class MainWindow : Window
             panel.Children.Add(input);
             if (await Dialog(task.Title, new ScrollViewer { Content = panel, MaxHeight = 480 }, "Ui_C1FE2ECDFF02", "Ui_7B31A9FC4816").ShowAsync() != ContentDialogResult.Primary) return;
             foreach (var (flower, check) in checks) { flower.Done = check.IsChecked == true; await vm.Store.SaveAsync(flower); }
-            foreach (var title in input.Text.Split('\n', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries))
+            foreach (var title in input.Text.Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries))
                 await vm.Store.SaveAsync(new SubTask { TaskId = task.Id, Title = title });
             Render();
         }
