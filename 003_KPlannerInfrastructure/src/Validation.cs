@@ -13,7 +13,7 @@ public static class Validation
             Require(!string.IsNullOrWhiteSpace(titleProperty.GetValue(entity) as string), "Başlık boş bırakılamaz.");
 
         foreach (var property in entity.GetType().GetProperties().Where(p => p.PropertyType == typeof(string)))
-            Require((property.GetValue(entity) as string)?.Length <= 200_000, "Metin çok uzun.");
+            Require(((property.GetValue(entity) as string)?.Length ?? 0) <= 200_000, "Metin çok uzun.");
 
         switch (entity)
         {

@@ -175,6 +175,7 @@ public sealed class RulesTests
             Validation.Check(item);
         }
         Validation.Check(new UserProfile { Name = "Ayşe" });
+        Validation.Check(new AcademicResource { Title = "Kitap", Url = null! });
         foreach (var course in Catalog.Autumn(Guid.NewGuid())) Validation.Check(course);
         Assert.Throws<ArgumentException>(() => Validation.Check(new UserProfile { Name = "Ayşe", EducationMode = "Lise", Year = 2 }));
         Assert.Throws<ArgumentException>(() => Validation.Check(new Course { Title = "Ders", Code = "D1", Color = "kırmızı" }));

@@ -6,6 +6,9 @@ using Microsoft.EntityFrameworkCore.Migrations;
 namespace KPlanner.Infrastructure.Migrations;
 
 /// <inheritdoc />
+// Carries no [DbContext]/[Migration] attribute, so Migrate never runs it: GardenService's
+// EnsureResourceColumnsAsync adds these columns on every start, and a discovered migration would
+// fail with "duplicate column name" on every database that already holds them.
 public class ResourceReadingState : Migration
 {
     /// <inheritdoc />
