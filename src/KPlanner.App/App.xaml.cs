@@ -24,9 +24,9 @@ public partial class App : Application
         CultureInfo.DefaultThreadCurrentUICulture = CultureInfo.GetCultureInfo("tr-TR");
         InitializeComponent();
 
-        var base_ = Environment.GetEnvironmentVariable("KPlanner_DATA")
+        var dataFolder = Environment.GetEnvironmentVariable("KPlanner_DATA")
             ?? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "KPlanner");
-        var data = Path.GetFullPath(base_).ToLowerInvariant();
+        var data = Path.GetFullPath(dataFolder).ToLowerInvariant();
         var hash = Convert.ToHexString(SHA256.HashData(Encoding.UTF8.GetBytes(data)))[..24];
         instanceMutex = new Mutex(true, $"KPlanner-{hash}", out var owned);
         duplicate = !owned;
@@ -40,7 +40,7 @@ public partial class App : Application
             rewards.Validate();
         }
         catch { rewards = new(); }
-        Profiles = new(base_);
+        Profiles = new(dataFolder);
         Services = CreateServices();
         UnhandledException += (_, e) =>
         {

@@ -50,18 +50,18 @@ async Task<Windows.Storage.StorageFile?> OpenPicker(params string[] extensions)
         if (vm.Data.Profile is null || dialogOpen)
             return;
         dialogOpen = true;
-        EntityPickerState? input = null;
+        EntityPickerState? picker = null;
         try
         {
-            input = new EntityPickerState();
+            picker = new EntityPickerState();
             var panel = Column(14);
-            input.input = new() { PlaceholderText = Localizer.Translate("Ui_F210746CDB39") }; panel.Children.Add(input.input);
-            input.list = new ListView { Height = 350 }; panel.Children.Add(input.list);
-            input.all = vm.Data.All<Course>().Cast<Entity>().Concat(vm.Data.All<StudentTask>()).Concat(vm.Data.All<Exam>()).Concat(vm.Data.All<CourseTopic>()).Concat(vm.Data.All<AcademicResource>()).Concat(vm.Data.All<Note>()).Concat(vm.Data.All<Goal>()).ToArray();
-            input.input.TextChanged += input.ss;
+            picker.input = new() { PlaceholderText = Localizer.Translate("Ui_F210746CDB39") }; panel.Children.Add(picker.input);
+            picker.list = new ListView { Height = 350 }; panel.Children.Add(picker.list);
+            picker.all = vm.Data.All<Course>().Cast<Entity>().Concat(vm.Data.All<StudentTask>()).Concat(vm.Data.All<Exam>()).Concat(vm.Data.All<CourseTopic>()).Concat(vm.Data.All<AcademicResource>()).Concat(vm.Data.All<Note>()).Concat(vm.Data.All<Goal>()).ToArray();
+            picker.input.TextChanged += picker.ShowMatches;
             Entity? selected = null;
             if (await Dialog("Ui_7FBE4D29AD85", panel, "Ui_DCC084F9A2E1", "Ui_7B31A9FC4816").ShowAsync() == ContentDialogResult.Primary)
-                selected = (input.list.SelectedItem as Choice)?.Value as Entity;
+                selected = (picker.list.SelectedItem as Choice)?.Value as Entity;
             dialogOpen = false;
             if (selected is not null) await Edit(selected);
         }

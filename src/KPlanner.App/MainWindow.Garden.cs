@@ -89,8 +89,8 @@ public sealed partial class MainWindow
             }
             else
             {
-                Rect(44, 35, 11, 48, "#886746"); var c0 = kind switch { "Çınar" => "#B18B43", "Defne" => "#3F7D63", "Zeytin" => "#839567", _ => "#648D4B" };
-                Oval(18, 18, 43 * w, 43 * w, c0); Oval(43, 16, 43 * w, 43 * w, c0); Oval(29, 3, 44 * w, 45 * w, c0); Oval(26, 35, 47 * w, 28 * w, c0);
+                Rect(44, 35, 11, 48, "#886746"); var foliage = kind switch { "Çınar" => "#B18B43", "Defne" => "#3F7D63", "Zeytin" => "#839567", _ => "#648D4B" };
+                Oval(18, 18, 43 * w, 43 * w, foliage); Oval(43, 16, 43 * w, 43 * w, foliage); Oval(29, 3, 44 * w, 45 * w, foliage); Oval(26, 35, 47 * w, 28 * w, foliage);
                 if (kind == "Zeytin") { Oval(34, 29, 5, 7, "#4A5345"); Oval(66, 37, 5, 7, "#4A5345"); }
                 if (stage >= 4) { Oval(22, 22, 6, 6, "#DBBD63"); Oval(61, 12, 6, 6, "#DBBD63"); }
             }

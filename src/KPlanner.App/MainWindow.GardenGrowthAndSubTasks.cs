@@ -30,13 +30,13 @@ public sealed partial class MainWindow : Window
                     ColumnSpacing = 16,
                     ColumnDefinitions = { new() { Width = new(120) }, new() }
                 };
-                var grow = new Image
+                var image = new Image
                 {
                     Source = new BitmapImage(new Uri($"ms-appx:///Assets/{level.Asset}"))
                     { DecodePixelWidth = 240 },
                     Width = 120, Height = 120, Stretch = Stretch.Uniform
                 };
-                row.Children.Add(grow);
+                row.Children.Add(image);
                 var details = Column(6);
                 details.Children.Add(Text($"{level.Level} · {level.Name}", 17, true));
                 details.Children.Add(Text($"{level.Size}×{level.Size} · {level.Size * level.Size} kare", 13));
@@ -64,17 +64,17 @@ public sealed partial class MainWindow : Window
         try
         {
             var panel = Column(10);
-            var checks = new List<(SubTask Flower, CheckBox Check)>();
-            foreach (var flower in vm.Data.All<SubTask>().Where(flower => flower.TaskId == task.Id))
+            var checks = new List<(SubTask SubTask, CheckBox Check)>();
+            foreach (var subTask in vm.Data.All<SubTask>().Where(subTask => subTask.TaskId == task.Id))
             {
-                var check = new CheckBox { Content = flower.Title, IsChecked = flower.Done };
+                var check = new CheckBox { Content = subTask.Title, IsChecked = subTask.Done };
                 panel.Children.Add(check);
-                checks.Add((flower, check));
+                checks.Add((subTask, check));
             }
             var input = new TextBox { Header = Localizer.Translate("Theme_52062F46E041"), AcceptsReturn = true, MinHeight = 120 };
             panel.Children.Add(input);
             if (await Dialog(task.Title, new ScrollViewer { Content = panel, MaxHeight = 480 }, "Ui_C1FE2ECDFF02", "Ui_7B31A9FC4816").ShowAsync() != ContentDialogResult.Primary) return;
-            foreach (var (flower, check) in checks) { flower.Done = check.IsChecked == true; await vm.Store.SaveAsync(flower); }
+            foreach (var (subTask, check) in checks) { subTask.Done = check.IsChecked == true; await vm.Store.SaveAsync(subTask); }
             foreach (var title in input.Text.Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries))
                 await vm.Store.SaveAsync(new SubTask { TaskId = task.Id, Title = title });
             Render();

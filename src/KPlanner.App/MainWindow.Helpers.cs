@@ -40,7 +40,7 @@ public sealed partial class MainWindow
     private sealed class EntityPickerState
     {
         public TextBox input = null!; public ListView list = null!; public Entity[] all = [];
-        public void ss(object sender, TextChangedEventArgs e)
+        public void ShowMatches(object sender, TextChangedEventArgs e)
         {
             list.Items.Clear();
             foreach (var item in all)

@@ -88,10 +88,10 @@ public sealed partial class MainWindow : Window
         var weekSessions=c.All<StudySession>().Where(x=>x.StartedAt>=week).ToArray();
         // Daily badges and tasks are counted from reward entries by key prefix and creation date,
         // not from the task or topic records themselves.
-        var todayBadges=c.All<RewardEntry>().Count(x=>x.Key.StartsWith("topic:")&&x.CreatedAt.Date==today);
+        var todayTopics=c.All<RewardEntry>().Count(x=>x.Key.StartsWith("topic:")&&x.CreatedAt.Date==today);
         var todayTasks=c.All<RewardEntry>().Count(x=>x.Key.StartsWith("task:")&&x.CreatedAt.Date==today);
         var todayPages=c.All<ReadingRecord>().Where(x=>x.Date.Date==today).Sum(x=>x.Pages);
-        var daily=Column(8);daily.Children.Add(Text("Ui_E34B89901138",20,true));daily.Children.Add(Text(Localizer.Format("Ui_2587D1C70BB5",todaySeconds/60,todayBadges,todayTasks,Math.Max(0,todayPages))));daily.Children.Add(Text(Localizer.Format("Ui_C233D44332A3",vm.Store.Rewards.DailyXp)));page.Children.Add(Card(daily));
+        var daily=Column(8);daily.Children.Add(Text("Ui_E34B89901138",20,true));daily.Children.Add(Text(Localizer.Format("Ui_2587D1C70BB5",todaySeconds/60,todayTopics,todayTasks,Math.Max(0,todayPages))));daily.Children.Add(Text(Localizer.Format("Ui_C233D44332A3",vm.Store.Rewards.DailyXp)));page.Children.Add(Card(daily));
         // Courses studied this week count distinct non-null course ids, so sessions without a
         // course are excluded.
         var weekly=Column(8);weekly.Children.Add(Text("Ui_261EEC1B01E5",20,true));weekly.Children.Add(Text(Localizer.Format("Ui_0F6256A65833",weekSessions.Sum(x=>x.Seconds)/60,c.All<RewardEntry>().Count(x=>x.Key.StartsWith("task:")&&x.CreatedAt>=week),weekSessions.Where(x=>x.CourseId!=null).Select(x=>x.CourseId).Distinct().Count(),c.All<AcademicResource>().Count(x=>x.CompletedAt>=week&&(x.Status=="Okundu"||x.Status=="Not çıkarıldı")),weekSessions.Count(x=>x.IsPomodoro&&x.Completed))));weekly.Children.Add(Text(Localizer.Format("Ui_5CBD8937D49D",vm.Store.Rewards.WeeklyXp)));page.Children.Add(Card(weekly));

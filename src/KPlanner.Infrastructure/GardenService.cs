@@ -14,15 +14,15 @@ namespace KPlanner.Infrastructure;
 public sealed class GardenService
 {
     public string DatabasePath { get; }
-    public RewardConfig Rewards => odul;
+    public RewardConfig Rewards => config;
     public Snapshot Data { get; private set; }
-    private RewardConfig odul;
+    private RewardConfig config;
     private readonly SemaphoreSlim gate;
     /// <summary>
     /// The path is made absolute once here, so later equality checks against DatabasePath compare
     /// full paths.
     /// </summary>
-    public GardenService(string databasePath, RewardConfig config) { odul = config; gate = new(1, 1); DatabasePath = Path.GetFullPath(databasePath); Data = new(); }
+    public GardenService(string databasePath, RewardConfig config) { this.config = config; gate = new(1, 1); DatabasePath = Path.GetFullPath(databasePath); Data = new(); }
 
     /// <summary>
     /// Pooling is off so no pooled connection keeps the file open after a context is disposed. That
@@ -130,10 +130,10 @@ public sealed class GardenService
             });
             string candidate = Path.Combine(temp, "KPlanner.db");
             await ValidateBackupAsync(candidate);
-            string containerBackup = Path.Combine(Path.GetDirectoryName(DatabasePath)!, "Backups", $"before-restore-{DateTime.Now:yyyyMMdd-HHmmss-fff}.zip");
+            string safetyPackage = Path.Combine(Path.GetDirectoryName(DatabasePath)!, "Backups", $"before-restore-{DateTime.Now:yyyyMMdd-HHmmss-fff}.zip");
             // This runs outside the gate. BackupPackageAsync takes the gate itself, so holding it
             // here would deadlock.
-            Directory.CreateDirectory(Path.GetDirectoryName(containerBackup)!); await BackupPackageAsync(containerBackup);
+            Directory.CreateDirectory(Path.GetDirectoryName(safetyPackage)!); await BackupPackageAsync(safetyPackage);
             string files = Path.Combine(temp, "Files"); string live = Path.Combine(Path.GetDirectoryName(DatabasePath)!, "Files"); Directory.CreateDirectory(live);
             // Attachments are copied before the database is replaced and overwrite files with the
             // same name. Existing files not in the package stay.
@@ -180,7 +180,7 @@ public sealed class GardenService
     /// </summary>
     public async Task InitializeAsync()
     {
-        odul.Validate();
+        config.Validate();
         Directory.CreateDirectory(Path.GetDirectoryName(DatabasePath)!);
         await gate.WaitAsync();
         try
@@ -290,15 +290,15 @@ public sealed class GardenService
             // time.
             t.CompletedAt = t.Status == "Tamamlandı" ? (existingForType as StudentTask)?.CompletedAt ?? DateTime.Now : null;
             // The reward key is per task, so completing the same task again gives nothing more.
-            if (t.Status=="Tamamlandı") await Reward(db,$"task:{t.Id}","Görev tamamlandı",odul.TaskXp,odul.TaskCoins); }
-        if (entity is CourseTopic topic && topic.Status=="Öğrenildi") await Reward(db,$"topic:{topic.Id}","Konu öğrenildi",odul.TopicXp,2);
-        if (entity is StudySession st) { var (xp,coins)=Rules.StudyReward(st.Seconds,odul); await Reward(db,$"study:{st.Id}","Çalışma kaydı",xp,coins);
+            if (t.Status=="Tamamlandı") await Reward(db,$"task:{t.Id}","Görev tamamlandı",config.TaskXp,config.TaskCoins); }
+        if (entity is CourseTopic topic && topic.Status=="Öğrenildi") await Reward(db,$"topic:{topic.Id}","Konu öğrenildi",config.TopicXp,2);
+        if (entity is StudySession st) { var (xp,coins)=Rules.StudyReward(st.Seconds,config); await Reward(db,$"study:{st.Id}","Çalışma kaydı",xp,coins);
             var plantCourse = st.CourseId is { } studyCourse ? await db.Set<Course>().FindAsync(studyCourse) : null;
             foreach (var planted in await db.Set<GardenItem>().Where(x=>x.CourseId==st.CourseId && x.Source=="Çalışma").ToListAsync()) planted.GrowthSeconds += st.Seconds;
             // The stored total does not yet include this session. Plants are counted by how many
             // PlantMinutes boundaries the new total crosses. For example, with 25 minutes (1500
             // s), 1400 s stored plus a 200 s session gives 1600 s, which is one plant.
-            int old=await db.Set<StudySession>().Where(x=>x.CourseId==st.CourseId).SumAsync(x=>x.Seconds), plants=(old+st.Seconds)/(odul.PlantMinutes*60)-old/(odul.PlantMinutes*60);
+            int old=await db.Set<StudySession>().Where(x=>x.CourseId==st.CourseId).SumAsync(x=>x.Seconds), plants=(old+st.Seconds)/(config.PlantMinutes*60)-old/(config.PlantMinutes*60);
             for(int i=0;i<plants;i++)db.Add(new GardenItem{CourseId=st.CourseId,Kind=plantCourse?.Plant ?? "Lale",Source="Çalışma",GrowthSeconds=st.Seconds});
         }
         entity.UpdatedAt=DateTime.Now; if(existingForType is null) db.Add(entity); else db.Entry(existingForType).CurrentValues.SetValues(entity);
@@ -332,7 +332,7 @@ private static async Task CheckLinks(GardenDb db, Entity entity)
     public Task DeleteAsync(Entity entity) => Write(async db => { var found = await db.FindAsync(entity.GetType(),entity.Id); if(found is not null) db.Remove(found); },false);
 
     public async Task ToggleHabitAsync(Guid id, DateTime date)
-    { await Write(async db=>{ var old=await db.Set<HabitRecord>().SingleOrDefaultAsync(x=>x.HabitId==id&&x.Date==date.Date); if(old is not null) db.Remove(old); else { db.Add(new HabitRecord{HabitId=id,Date=date.Date}); await Reward(db,$"habit:{id}:{date:yyyyMMdd}","Alışkanlık",odul.HabitXp,1); } }); }
+    { await Write(async db=>{ var old=await db.Set<HabitRecord>().SingleOrDefaultAsync(x=>x.HabitId==id&&x.Date==date.Date); if(old is not null) db.Remove(old); else { db.Add(new HabitRecord{HabitId=id,Date=date.Date}); await Reward(db,$"habit:{id}:{date:yyyyMMdd}","Alışkanlık",config.HabitXp,1); } }); }
 
     public Task LinkExamTopicsAsync(Guid examId, IEnumerable<Guid> topics) => Write(async db =>
     {
@@ -349,7 +349,7 @@ private static async Task CheckLinks(GardenDb db, Entity entity)
     {
         var p=Catalog.Products.Single(x=>x.Kind==kind); var rewards=await db.Set<RewardEntry>().ToListAsync();
         if(rewards.Sum(x=>x.Coins)<p.Price) throw new ArgumentException("Bu ürün için yeterli Study Coin yok.");
-        if(Rules.Level(rewards.Sum(x=>x.Xp),odul)<p.Level) throw new ArgumentException("Bu ürünün seviye koşulu henüz sağlanmadı.");
+        if(Rules.Level(rewards.Sum(x=>x.Xp),config)<p.Level) throw new ArgumentException("Bu ürünün seviye koşulu henüz sağlanmadı.");
         if(p.Category=="Bahçe Temaları"&&await db.Set<GardenItem>().AnyAsync(x=>x.Kind==kind)) throw new ArgumentException("Bu temaya zaten sahipsiniz.");
         // Each purchase gets a unique key, so repeated purchases are all recorded. The price is
         // stored as negative coins.
@@ -410,15 +410,15 @@ private static async Task CheckLinks(GardenDb db, Entity entity)
         double daily=sessions.Where(x=>x.StartedAt.Date==today).Sum(x=>x.Seconds)/60d;
         var weekly=sessions.Where(x=>x.StartedAt>=week&&x.StartedAt<week.AddDays(7)).ToArray();
         // When there is no profile, the daily target defaults to 120 minutes.
-        if (daily >= (s.Profile?.DailyMinutes ?? 120)) await Reward(db,$"dailygoal:{today:yyyyMMdd}","Günlük çalışma hedefi",odul.GoalXp,10);
-        if(Rules.DailyChallenge(daily,rewards.Count(x=>x.Key.StartsWith("topic:")&&x.CreatedAt.Date==today),rewards.Count(x=>x.Key.StartsWith("task:")&&x.CreatedAt.Date==today),s.All<ReadingRecord>().Where(x=>x.Date.Date==today).Sum(x=>x.Pages))) await Reward(db,$"daily:{today:yyyyMMdd}","Günlük meydan okuma",odul.DailyXp,10);
+        if (daily >= (s.Profile?.DailyMinutes ?? 120)) await Reward(db,$"dailygoal:{today:yyyyMMdd}","Günlük çalışma hedefi",config.GoalXp,10);
+        if(Rules.DailyChallenge(daily,rewards.Count(x=>x.Key.StartsWith("topic:")&&x.CreatedAt.Date==today),rewards.Count(x=>x.Key.StartsWith("task:")&&x.CreatedAt.Date==today),s.All<ReadingRecord>().Where(x=>x.Date.Date==today).Sum(x=>x.Pages))) await Reward(db,$"daily:{today:yyyyMMdd}","Günlük meydan okuma",config.DailyXp,10);
         int finished=s.All<AcademicResource>().Count(x=>x.Status is "Okundu" or "Not çıkarıldı" && x.CompletedAt>=week && x.CompletedAt<week.AddDays(7));
-        if(Rules.WeeklyChallenge(weekly.Sum(x=>x.Seconds)/60d,rewards.Count(x=>x.Key.StartsWith("task:")&&x.CreatedAt>=week&&x.CreatedAt<week.AddDays(7)),weekly.Select(x=>x.CourseId).Where(x=>x!=null).Distinct().Count(),finished,weekly.Count(x=>x.IsPomodoro&&x.Completed))) await Reward(db,$"weekly:{week:yyyyMMdd}","Haftalık meydan okuma",odul.WeeklyXp,50);
-        foreach(var g in s.All<Goal>().Where(g=>s.GoalValue(g)>=g.Target)) await Reward(db,$"goal:{g.Id}","Hedef tamamlandı",odul.GoalXp,10);
+        if(Rules.WeeklyChallenge(weekly.Sum(x=>x.Seconds)/60d,rewards.Count(x=>x.Key.StartsWith("task:")&&x.CreatedAt>=week&&x.CreatedAt<week.AddDays(7)),weekly.Select(x=>x.CourseId).Where(x=>x!=null).Distinct().Count(),finished,weekly.Count(x=>x.IsPomodoro&&x.Completed))) await Reward(db,$"weekly:{week:yyyyMMdd}","Haftalık meydan okuma",config.WeeklyXp,50);
+        foreach(var g in s.All<Goal>().Where(g=>s.GoalValue(g)>=g.Target)) await Reward(db,$"goal:{g.Id}","Hedef tamamlandı",config.GoalXp,10);
         int streak=Rules.Streak(sessions.Select(x=>x.StartedAt),today);
         var badges=new[]{("task10","Görev Takipçisi",s.All<StudentTask>().Count(x=>x.Status=="Tamamlandı")>=10),("notes10","Not Ustası",s.All<Note>().Count>=10),("hours25","Çalışma Maratonu",sessions.Sum(x=>x.Seconds)>=25*3600),("topics20","Konu Kaşifi",s.All<CourseTopic>().Count(x=>x.Status=="Öğrenildi")>=20),("first","İlk Adım",sessions.Any(x=>x.IsPomodoro&&x.Completed)),("gardener","Bahçıvan",s.All<GardenItem>().Count(x=>x.Source=="Çalışma")>=10),("forest","Orman Kurucu",s.All<GardenItem>().Count(x=>x.Source=="Çalışma")>=100),("reader","Kitap Kurdu",sessions.Where(x=>x.Type.Contains("okuma",StringComparison.OrdinalIgnoreCase)).Sum(x=>x.Seconds)>=36000),("researcher","Araştırmacı",s.All<AcademicResource>().Count>=25),("focus","Odak Ustası",sessions.Count(x=>x.IsPomodoro&&x.Completed)>=100),("week","Disiplinli",streak>=7),("month","İstikrarlı",streak>=30),("ottoman","Osmanlıca Talebesi",sessions.Count(x=>s.All<Course>().Any(c=>c.Id==x.CourseId && c.Code=="TAR2001"))>=10),("hunter","Kaynak Avcısı",s.All<AcademicResource>().Count>=50),("historian","Tarihçi",s.Courses.Any() && s.Courses.All(c=>sessions.Any(x=>x.CourseId==c.Id)))};
         // A badge is added only once, and its reward key guards against granting it twice.
-        foreach(var badge in badges.Where(x=>x.Item3 && !s.All<UserAchievement>().Any(y=>y.Key==x.Item1))) { db.Add(new UserAchievement{Key=badge.Item1,Title=badge.Item2}); await Reward(db,"achievement:"+badge.Item1,badge.Item2,odul.AchievementXp,10); }
+        foreach(var badge in badges.Where(x=>x.Item3 && !s.All<UserAchievement>().Any(y=>y.Key==x.Item1))) { db.Add(new UserAchievement{Key=badge.Item1,Title=badge.Item2}); await Reward(db,"achievement:"+badge.Item1,badge.Item2,config.AchievementXp,10); }
         // This fires on each day the streak is a multiple of 7, for example days 7, 14 and 21, and
         // is keyed by date.
         if (streak>0&&streak%7==0) await Reward(db,$"streak:{today:yyyyMMdd}","Çalışma serisi",10,5);
