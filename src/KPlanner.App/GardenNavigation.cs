@@ -160,7 +160,7 @@ public sealed class GardenNavigation : Grid
             Color foreground = active || ActualTheme == ElementTheme.Dark ? Colors.White : Color.FromArgb(255, 39, 51, 45);
             ((SolidColorBrush)pair.Value.Resources["ButtonForegroundPointerOver"]).Color = foreground;
             ((SolidColorBrush)pair.Value.Resources["ButtonForegroundPressed"]).Color = foreground;
-            pair.Value.Foreground = new SolidColorBrush(active || ActualTheme == ElementTheme.Dark ? Colors.White : Color.FromArgb(255, 39, 51, 45));
+            pair.Value.Foreground = new SolidColorBrush(foreground);
         }
     }
 }

@@ -41,13 +41,13 @@ public sealed partial class MainWindow : Window
             for (var i = 0; i < 7; i++) { var heading = Text(names[i], 13, true); heading.Margin = new(8); Grid.SetColumn(heading, i); monthGrid.Children.Add(heading); }
             // The month view always shows 42 cells (six weeks) starting from the Monday of the
             // week holding the 1st, so any month fits regardless of its start day.
-            var monday = KPlanner.Core.Rules.WeekStart(new(calendarDate.Year, calendarDate.Month, 1));
+            var monday = Rules.WeekStart(new(calendarDate.Year, calendarDate.Month, 1));
             for (var i = 0; i < 42; i++)
             {
                 var date = monday.AddDays(i); var entries = Entries(date).OrderBy(x => x.Start).ToArray();
                 var stack = Column(5); stack.Children.Add(Text(date.Day.ToString(), 14, date.Date == DateTime.Today));
                 // Takvim hücreleri görsel özetlerken tam kayıtlar gün görünümünde yönetilir.
-                foreach (var item in entries.Take(2)) { var line = Text(Localizer.Format("Ui_170C810C4E8F", item.Start, item.Title), 11); line.MaxLines = 2; line.TextTrimming = Microsoft.UI.Xaml.TextTrimming.CharacterEllipsis; stack.Children.Add(line); }
+                foreach (var item in entries.Take(2)) { var line = Text(Localizer.Format("Ui_170C810C4E8F", item.Start, item.Title), 11); line.MaxLines = 2; line.TextTrimming = TextTrimming.CharacterEllipsis; stack.Children.Add(line); }
                 if (entries.Length > 2) stack.Children.Add(Text(Localizer.Format("Ui_75C26496ABF4", entries.Length - 2), 11));
                 var cell = Button("", () => { calendarDate = date; calendarMode = "Günlük"; Render(); return Task.CompletedTask; });
                 cell.Content = stack; cell.MinHeight = 110; cell.HorizontalContentAlignment = HorizontalAlignment.Stretch; cell.VerticalContentAlignment = VerticalAlignment.Top; cell.HorizontalAlignment = HorizontalAlignment.Stretch;
@@ -59,7 +59,7 @@ public sealed partial class MainWindow : Window
             }
             page.Children.Add(monthGrid); return;
         }
-        var start = calendarMode == "Haftalık" ? KPlanner.Core.Rules.WeekStart(calendarDate) : calendarDate.Date;
+        var start = calendarMode == "Haftalık" ? Rules.WeekStart(calendarDate) : calendarDate.Date;
         for (var d = 0; d < (calendarMode == "Haftalık" ? 7 : 1); d++)
         {
             var date = start.AddDays(d); page.Children.Add(Text(date.ToString("dd MMMM, dddd"), 20, true));
@@ -183,8 +183,8 @@ public sealed partial class MainWindow : Window
         {
             // After a break the next focus period is prepared but left paused until the user
             // starts it.
-            var pause = new TimerState { CourseId = state.CourseId, TopicId = state.TopicId, TaskId = state.TaskId, ExamId = state.ExamId, Type = state.Type, Cycle = state.Cycle, TargetSeconds = vm.Data.Profile!.FocusMinutes * 60, Paused = true };
-            await vm.Store.SaveTimerAsync(pause); clock = new(pause);
+            var next = new TimerState { CourseId = state.CourseId, TopicId = state.TopicId, TaskId = state.TaskId, ExamId = state.ExamId, Type = state.Type, Cycle = state.Cycle, TargetSeconds = vm.Data.Profile!.FocusMinutes * 60, Paused = true };
+            await vm.Store.SaveTimerAsync(next); clock = new(next);
             Notify("Mola tamamlandı. Hazır olduğunuzda yeni çalışma seansını başlatabilirsiniz.", vm.Data.Profile!.NotifyPomodoro);
         }
         else Toast(state.IsBreak ? "Mola bitirildi." : state.ElapsedSeconds >= 60 ? "Çalışmanız ve ödülleriniz kaydedildi." : "Bir dakikadan kısa çalışma kaydedilmedi.");

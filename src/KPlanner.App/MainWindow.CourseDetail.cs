@@ -146,7 +146,7 @@ public sealed partial class MainWindow : Window
                 // matches a task rendered on this page. A drop from outside the board or of
                 // another task is ignored. The status stored is the column's state, such as
                 // "Başlanmadı", not its displayed title "Yapılacak".
-                list.Drop += async (_, e) => { if (e.DataView.Contains(StandardDataFormats.Text) && Guid.TryParse((await e.DataView.GetTextAsync()).ToString(), out var id)) { var t = tasks.FirstOrDefault(x => x.Id == id); if (t is not null) { t.Status = target; await vm.Store.SaveAsync(t); Render(); } } };
+                list.Drop += async (_, e) => { if (e.DataView.Contains(StandardDataFormats.Text) && Guid.TryParse(await e.DataView.GetTextAsync(), out var id)) { var t = tasks.FirstOrDefault(x => x.Id == id); if (t is not null) { t.Status = target; await vm.Store.SaveAsync(t); Render(); } } };
                 stack.Children.Add(list);
                 var column = Card(stack);
                 Grid.SetColumn(column, i);

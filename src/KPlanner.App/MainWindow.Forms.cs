@@ -13,7 +13,6 @@ using Microsoft.UI.Xaml.Media;
 using Windows.Graphics;
 using KPlanner.Core;
 using KPlanner.Infrastructure;
-using CourseEntity = KPlanner.Core.CourseEntity;
 
 namespace KPlanner.App;
 public sealed partial class MainWindow : Window

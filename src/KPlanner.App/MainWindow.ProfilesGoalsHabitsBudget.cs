@@ -53,10 +53,8 @@ public sealed partial class MainWindow : Window
     {
         bool pageChanged=animatedPage!=current;animatedPage=current;
         if(!pageChanged||!MotionEnabled) return;
-        foreach(var item in page.Children.OfType<FrameworkElement>().Take(8).Select((element,index)=>(element,index)))
+        foreach(var (element,index) in page.Children.OfType<FrameworkElement>().Take(8).Select((element,index)=>(element,index)))
         {
-            var element=item.element;
-            var index=item.index;
             element.Loaded+=(_,_)=>{
                 var attached=ElementCompositionPreview.GetElementVisual(element);
                 var compositor=attached.Compositor;
@@ -108,8 +106,7 @@ public sealed partial class MainWindow : Window
                 c.Children.Add(Button("Bu profile geç",()=>SwitchProfile(profile.Id),true));
                 c.Children.Add(Button("Profili sil",async()=>
                 {
-                    var entry= active ? (vm.Data.Profile?.Name ?? profile.Name) : profile.Name;
-                    if(!await Confirm(Localizer.Translate("Ui_7289AD810BF6"),Localizer.Format("Ui_529C2F8B6D3D",entry)))return;
+                    if(!await Confirm(Localizer.Translate("Ui_7289AD810BF6"),Localizer.Format("Ui_529C2F8B6D3D",profile.Name)))return;
                     App.Profiles.Delete(profile.Id); Render();
                 }));
             }

@@ -31,7 +31,7 @@ namespace KPlanner.App
             }
             Heading("Ortalama Hesaplama",IsHighSchool?"Lise · 100 üzerinden ders saati ağırlıklı ortalama":"Lisans · 4 üzerinden ağırlıklı not ortalaması");
             List<AverageRow> Map(){var list=vm.Data.All<CourseSchedule>().Select(x=>vm.Data.Courses.FirstOrDefault(c=>c.Id==x.CourseId)).Where(x=>x!=null).Distinct()
-                .Select(x=>new AverageRow{Title=x!.Title,Weight=IsHighSchool?(double)x.TheoryHours:averageWeight=="AKTS"?x.Ects:x.Credits}).ToList();if(list.Count==0)list.Add(new AverageRow{Weight=IsHighSchool?4:1});return list;}
+                .Select(x=>new AverageRow{Title=x!.Title,Weight=IsHighSchool?x.TheoryHours:averageWeight=="AKTS"?x.Ects:x.Credits}).ToList();if(list.Count==0)list.Add(new AverageRow{Weight=IsHighSchool?4:1});return list;}
             string key=vm.Data.Profile.EducationMode+":"+vm.Data.CurrentSemester?.Id+":"+averageWeight;if(!averageDrafts.TryGetValue(key,out var rows))averageDrafts[key]=rows=Map();
             if(!IsHighSchool){var basis=new ComboBox{Header="Ağırlıklandırma",ItemsSource=new[]{"Kredi","AKTS"},SelectedItem=averageWeight};
                 basis.SelectionChanged+=(_,_)=>{averageWeight=basis.SelectedItem.ToString()!;SaveAverages();Render();};page.Children.Add(basis);}

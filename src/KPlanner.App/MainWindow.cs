@@ -36,22 +36,22 @@ public sealed partial class MainWindow : Window
         var entries = s.All<CourseSchedule>().Where(x => x.Day == today.DayOfWeek && s.Courses.Any(c => c.Id == x.CourseId)).OrderBy(x => x.Start).ToArray();
         var tasks = s.All<StudentTask>().Where(x => x.DueDate?.Date == today && x.Status != "Tamamlandı").ToArray();
         var exams = s.All<Exam>().Where(x => x.Date >= DateTime.Now).OrderBy(x => x.Date).ToArray();
-        Heading(Localizer.Format("Ui_43A12A2B4838", greeting, s.Profile.Name), Localizer.Format("Ui_A65CEF8B1CF8", today, entries.Length, tasks.Length), Button("Ui_CFBE2D29159B", () => OpenTimers(), true), Button("Ui_7C7C5B2EC391", () => { Navigate("Lessons"); return System.Threading.Tasks.Task.CompletedTask; }, false));
+        Heading(Localizer.Format("Ui_43A12A2B4838", greeting, s.Profile.Name), Localizer.Format("Ui_A65CEF8B1CF8", today, entries.Length, tasks.Length), Button("Ui_CFBE2D29159B", () => OpenTimers(), true), Button("Ui_7C7C5B2EC391", () => { Navigate("Lessons"); return Task.CompletedTask; }, false));
         var focusToday = s.All<StudySession>().Where(x => x.StartedAt.Date == today).Sum(x => x.Seconds);
         var focusGrid = new Grid(); focusGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(2, GridUnitType.Star) }); focusGrid.ColumnDefinitions.Add(new ColumnDefinition());
         var focusText = Column(16); focusText.Children.Add(Text("Ui_2CD07716F64F", 12, true)); focusText.Children.Add(Text(Rules.Duration(focusToday), 32, true));
         focusText.Children.Add(Meter("Günlük çalışma hedefi", Rules.Percentage(focusToday, s.Profile.DailyMinutes * 60), Localizer.Format("Ui_68A0D13465C3", focusToday / 60, s.Profile.DailyMinutes)));
         focusText.Children.Add(Text("Ui_314658168B8B", 14, false)); focusGrid.Children.Add(focusText);
-        var focusImg = new Image { Source = new BitmapImage(new Uri("ms-appx:///Assets/dashboard-tree.png")), MaxWidth = 190, Height = 190, Stretch = Microsoft.UI.Xaml.Media.Stretch.Uniform, HorizontalAlignment = Microsoft.UI.Xaml.HorizontalAlignment.Stretch };
+        var focusImg = new Image { Source = new BitmapImage(new Uri("ms-appx:///Assets/dashboard-tree.png")), MaxWidth = 190, Height = 190, Stretch = Stretch.Uniform, HorizontalAlignment = HorizontalAlignment.Stretch };
         Grid.SetColumn(focusImg, 1); focusGrid.Children.Add(focusImg);
         var heroCard = Card(focusGrid); heroCard.Background = HeroBackground(); page.Children.Add(heroCard);
         var metrics = new Grid { ColumnSpacing = 12 }; for (var i = 0; i < 4; i++) metrics.ColumnDefinitions.Add(new ColumnDefinition());
         var items = new[] { ("Bu hafta", Rules.Duration(s.All<StudySession>().Where(x => x.StartedAt >= Rules.WeekStart(today)).Sum(x => x.Seconds))), ("Tamamlanan", Localizer.Format("Ui_C7220117F61D", s.All<StudentTask>().Count(x => x.Status == "Tamamlandı"))), ("Çalışma serisi", s.Profile.ShowStreak ? Localizer.Format("Ui_B9ED11A8BD9B", Rules.Streak(s.All<StudySession>().Select(x => x.StartedAt), today)) : "Gizli"), ("Bahçeniz", Localizer.Format("Ui_447F6F4B7C37", s.All<GardenItem>().Count(x => x.Source == "Çalışma"))) };
-        var metCols = new[] { "#397B68", "#7364A5", "#A26B37", "#438080" };
+        var metricColors = new[] { "#397B68", "#7364A5", "#A26B37", "#438080" };
         for (var i = 0; i < items.Length; i++)
         {
             var col = Column(8);
-            var accent = new Border { Width = 28, Height = 4, CornerRadius = new CornerRadius(2), Background = CourseBrush(metCols[i]), HorizontalAlignment = HorizontalAlignment.Left };
+            var accent = new Border { Width = 28, Height = 4, CornerRadius = new CornerRadius(2), Background = CourseBrush(metricColors[i]), HorizontalAlignment = HorizontalAlignment.Left };
             col.Children.Add(accent);
             col.Children.Add(Text(items[i].Item1, 12, false));
             col.Children.Add(Text(items[i].Item2, 20, true));
@@ -60,20 +60,20 @@ public sealed partial class MainWindow : Window
         metrics.RowSpacing = 12; metrics.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto }); metrics.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
         var metricColumns = 4; metrics.SizeChanged += (_, e) => ArrangeMetrics(metrics, ref metricColumns, e.NewSize.Width); page.Children.Add(metrics);
         page.Children.Add(Text("Ui_6F27B1B2C6F3", 20, true));
-        if (entries.Length == 0) Empty("Ui_FC16853A295C", () => { Navigate("Lessons"); return System.Threading.Tasks.Task.CompletedTask; });
+        if (entries.Length == 0) Empty("Ui_FC16853A295C", () => { Navigate("Lessons"); return Task.CompletedTask; });
         foreach (var entry in entries)
         {
             var course = s.All<Course>().First(x => x.Id == entry.CourseId);
             var until = entry.Start - DateTime.Now.TimeOfDay;
             var info = Localizer.Format("Ui_D5AA931209EB", entry.Start, entry.End, entry.Room, course.Instructor) + (until.TotalMinutes > 0 ? Localizer.Format("Ui_1577B434B6EE", (int)until.TotalMinutes) : "");
-            AddRecord(course, course.Title, info, Button("Ui_D2880C714C83", () => { OpenClock(entry); return System.Threading.Tasks.Task.CompletedTask; }));
+            AddRecord(course, course.Title, info, Button("Ui_D2880C714C83", () => { OpenClock(entry); return Task.CompletedTask; }));
         }
-        page.Children.Add(Text("Ui_5F589CDD6032", 20, true)); if (exams.Length == 0) Empty("Ui_3339D98F8179", () => { Navigate("Exams"); return System.Threading.Tasks.Task.CompletedTask; });
-        foreach (var exam in exams.Take(3)) AddRecord(exam, exam.Title, Localizer.Format("Ui_CD55A9D95751", s.CourseName(exam.CourseId), CountdownText(exam)), Button("Ui_37914A110C44", () => { Navigate("Exams"); return System.Threading.Tasks.Task.CompletedTask; }));
-        page.Children.Add(Text(Localizer.Format("Ui_308DE17B09C2", s.CurrentSemester?.Title ?? "Dönem"), 20, true)); if (!s.Courses.Any()) Empty("Ui_18E8088F255F", () => { Navigate("Courses"); return System.Threading.Tasks.Task.CompletedTask; });
+        page.Children.Add(Text("Ui_5F589CDD6032", 20, true)); if (exams.Length == 0) Empty("Ui_3339D98F8179", () => { Navigate("Exams"); return Task.CompletedTask; });
+        foreach (var exam in exams.Take(3)) AddRecord(exam, exam.Title, Localizer.Format("Ui_CD55A9D95751", s.CourseName(exam.CourseId), CountdownText(exam)), Button("Ui_37914A110C44", () => { Navigate("Exams"); return Task.CompletedTask; }));
+        page.Children.Add(Text(Localizer.Format("Ui_308DE17B09C2", s.CurrentSemester?.Title ?? "Dönem"), 20, true)); if (!s.Courses.Any()) Empty("Ui_18E8088F255F", () => { Navigate("Courses"); return Task.CompletedTask; });
         foreach (var c in s.Courses)
             page.Children.Add(Card(Meter(c.Title, s.CourseProgress(c), Localizer.Format("Ui_25AD5EBA8923", s.CourseProgress(c), c.ManualProgress ? "Manuel ilerleme" : "Öğrenilen konu oranı"))));
-        if (clock is not null) page.Children.Add(Button("Ui_D849599EA4EF", () => { Navigate("FocusClock"); return System.Threading.Tasks.Task.CompletedTask; }, true));
+        if (clock is not null) page.Children.Add(Button("Ui_D849599EA4EF", () => { Navigate("FocusClock"); return Task.CompletedTask; }, true));
     }
 
     private Task OpenCourse(Course c)

@@ -59,8 +59,7 @@ public static class Validation
                 Require(grade.CourseId is not null && grade.Weight is > 0 and <= 100 && grade.Score is null or (>= 0 and <= 100), "");
                 break;
             case BudgetTransaction budget:
-                var amount = budget.Amount;
-                Require(amount > 0m && amount <= 1_000_000_000m, "Tutar sıfırdan büyük olmalıdır.");
+                Require(budget.Amount > 0m && budget.Amount <= 1_000_000_000m, "Tutar sıfırdan büyük olmalıdır.");
                 break;
         }
     }
