@@ -12,8 +12,8 @@ public sealed class EpubReaderWindow:Window
  readonly TextBox text=new(){IsReadOnly=true,AcceptsReturn=true,TextWrapping=TextWrapping.Wrap,FontSize=18,Padding=new(28),IsSpellCheckEnabled=false};
  readonly TextBlock status=new(){Margin=new(12,4,12,4)};int chapter=0;string[] chapters=Array.Empty<string>();readonly int initialPosition;readonly Action<int>? savePosition;
  public EpubReaderWindow(string path,ElementTheme theme,int initialPosition=0,Action<int>? savePosition=null){this.initialPosition=Math.Max(0,initialPosition);this.savePosition=savePosition;
-  Title="KPlanner EPUB · "+System.IO.Path.GetFileName(path);AppWindow.Resize(new(1000,780));if(AppWindow.Presenter is OverlappedPresenter p){p.PreferredMinimumWidth=620;p.PreferredMinimumHeight=450;}
-  AppWindow.SetIcon(System.IO.Path.Combine(AppContext.BaseDirectory,"Assets","AppIcon.ico"));
+  Title="KPlanner EPUB · "+Path.GetFileName(path);AppWindow.Resize(new(1000,780));if(AppWindow.Presenter is OverlappedPresenter p){p.PreferredMinimumWidth=620;p.PreferredMinimumHeight=450;}
+  AppWindow.SetIcon(Path.Combine(AppContext.BaseDirectory,"Assets","AppIcon.ico"));
   var root=new Grid{RequestedTheme=theme};root.RowDefinitions.Add(new(){Height=GridLength.Auto});root.RowDefinitions.Add(new());root.RowDefinitions.Add(new(){Height=GridLength.Auto});
   var nav=new StackPanel{Orientation=Orientation.Horizontal,Spacing=8,Padding=new(12)};var prev=new Button{Content="Önceki bölüm"};var next=new Button{Content="Sonraki bölüm"};var font=new Slider{Minimum=12,Maximum=32,Value=18,Width=140};
   nav.Children.Add(prev);nav.Children.Add(next);nav.Children.Add(new TextBlock{Text="Yazı boyutu",VerticalAlignment=VerticalAlignment.Center});nav.Children.Add(font);Grid.SetRow(nav,0);root.Children.Add(nav);

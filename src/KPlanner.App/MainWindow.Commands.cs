@@ -78,7 +78,7 @@ async Task<Windows.Storage.StorageFile?> OpenPicker(params string[] extensions)
         {
             if (await Dialog("Ui_D6A20727C475", Text("Ui_540E2C0E72E5", 14), "Ui_2D0CF3A0AFF6", "Ui_39A8D28C1C6B").ShowAsync() == ContentDialogResult.Primary)
             {
-            if (System.IO.Path.GetExtension(f.Path).Equals(".zip", StringComparison.OrdinalIgnoreCase))
+            if (Path.GetExtension(f.Path).Equals(".zip", StringComparison.OrdinalIgnoreCase))
                 await vm.Store.RestorePackageAsync(f.Path);
             else
                 await vm.Store.RestoreAsync(f.Path);
